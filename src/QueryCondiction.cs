@@ -45,7 +45,7 @@ namespace WCSQLDB
                 }
                 this.m_QueryString = cont;
             }
-            else if(aField.FieldID == WSFieldID.CONTACTCATEGORY)
+            else if(aField.FieldID == WCFieldID.CATEGORY)
             {
                 // Root selects every contact not deleted. Recycle selects only deleted ones. Any
                 // other category filters the not-deleted contacts by category.

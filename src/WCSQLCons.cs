@@ -35,21 +35,21 @@ namespace WCSQLDB
         , RTC_PROJECT_ERROR = 23
     }
 
-    #region WSRESULT define
     /// <summary>
-    /// WSResult struct
+    /// Return codes of SQLiteDB, each taken from the matching RT_CODE.
     /// </summary>
-    public class WSResult
+    public static class RetCodeDef
     {
-        /// <summary>
-        /// A new WSResult has RetCode 0, which equals RTC_SUCCESS, so a successful call that sets
-        /// only Success still reads as success.
-        /// </summary>
-        public bool Success;
-        public int RetCode;
-        public String RetMsg;
+        public const int RetCode_OK = (int)RT_CODE.RTC_SUCCESS;
+        public const int RetCode_OK_DBReadOnly = (int)RT_CODE.RTC_FILE_READ_ONLY;
+        public const int RetCode_Unknow = (int)RT_CODE.RTC_FAIL;
+        public const int RetCode_DBNotConnected = (int)RT_CODE.RTC_DB_CONNECTION_ERROR;
+        public const int RetCode_DBNotExist = (int)RT_CODE.RTC_FILE_IS_NOT_EXIST;
+        public const int RetCode_DBNotInitial = (int)RT_CODE.RTC_DB_INITIAL_FAILED;
+        public const int RetCode_CreateDBError = (int)RT_CODE.RTC_CREATE_TABLE_ERROR;
+        public const int RetCode_DBLabelNotInitialized = (int)RT_CODE.RTC_LABELCATEGORY_NO_INIT;
+        public const int RetCode_CardNotExist = (int)RT_CODE.RTC_CONTACT_IS_NOT_EXIST;
     }
-    #endregion
 
     public enum SQLCommandState
     {
@@ -57,6 +57,8 @@ namespace WCSQLDB
         COMMAND_NOT_FINISH,	/** 命令未结束   */		
         COMMAND_FINISH,		/** 命令结束     */		
         COMMAND_SUSPEND,	/** 命令已暂停   */		
+        eVersionIncorrect,
+        eDatabaseNotInstanced,
     }
 
     public enum Compare_Condiction
