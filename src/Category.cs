@@ -359,10 +359,12 @@ namespace WCSQLDB
             string strCommand = "Select CategoryName From Category Where CategoryID = '" + EscapeSql(strCategoryID) + "';";
             SQLiteCommand cmd = new SQLiteCommand(strCommand, m_DB.SqlConnect);
             cmd.CommandType = CommandType.Text;
-            SQLiteDataReader dr = cmd.ExecuteReader();
-            if (dr.Read())
+            using (SQLiteDataReader dr = cmd.ExecuteReader())
             {
-                return dr.GetString(0);
+                if (dr.Read())
+                {
+                    return dr.GetString(0);
+                }
             }
             return "";
         }

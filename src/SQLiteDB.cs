@@ -781,6 +781,8 @@ namespace WCSQLDB
 						// nCount stays 0 and the call still succeeds.
 						nCount = sqlReader.GetInt32(0);
 					}
+					// Closing the reader ends its read, so the file is not left locked after CloseFile.
+					sqlReader.Close();
 
 					rel.Success = true;
 					return rel;
