@@ -118,7 +118,7 @@ namespace WCSQLDB
         }
         /// <summary>
         /// Checks that every category in the given labels exists in the opened database. RetCode is
-        /// set to eVersionIncorrect when one is missing.
+        /// set to eVersionIncorrect at the first one that is missing.
         /// </summary>
         private WSResult IsDBLabelMatch(Guid DBid, List<DBLabel> vDBLabel)
         {
@@ -135,6 +135,7 @@ namespace WCSQLDB
                         //Category ID is not matched
                         wsRet.RetCode = (int)SQLCommandState.eVersionIncorrect;
                         wsRet.RetMsg = "Database version is not match.";
+                        return wsRet;
                     }
                     else
                         wsRet.Success = true;
@@ -363,11 +364,9 @@ namespace WCSQLDB
                     {
                         String TempString;
                         TempString = "LabelID = '" + (int)ID + "'";
-                        if (szQuery.Length > 0)
-                        {
+                        if (szQuery.Length > 1)
                             szQuery += " or ";
-                            szQuery += TempString;
-                        }
+                        szQuery += TempString;
                     }
                     szQuery += ") ";
                     szQuery += " And ";
@@ -397,12 +396,10 @@ namespace WCSQLDB
                     {
                         String TempString;
                         TempString = "LabelID = '" + (int)ID + "'";
-                        szQuery += " And bDelete = 0 ";
                         if (szQuery.Length > 0)
-                        {
                             szQuery += " or ";
-                            szQuery += TempString;
-                        }
+                        szQuery += TempString;
+                        szQuery += " And bDelete = 0 ";
                     }
                     DBQuery = new QueryCondiction(szQuery);
                 }
@@ -643,6 +640,7 @@ namespace WCSQLDB
                         {
                             ws.Success = true;
                             ws.RetMsg = "Last modified time is not lastest.";
+                            return ws;
                         }
                     }
                     // A failed ID lookup is logged and returned here, so the name and e-mail check
@@ -707,8 +705,9 @@ namespace WCSQLDB
                         }
                     }
                     string szQuery = "";
-                    // The database query is built only when the card has a first or last name.
-                    // Company and e-mail terms are added as extra OR branches after the name term.
+                    // The database query is built only when the card has a first or last name, and
+                    // a card without one matches nothing and is added. Company and e-mail terms are
+                    // added as extra OR branches after the name term.
                     if (szFirstName.Length > 0 || szLastName.Length > 0)
                     {      //名姓			
                         if (szFirstName.Length > 0 && szLastName.Length > 0)
@@ -800,43 +799,41 @@ namespace WCSQLDB
                                     if (ws.Success && vCards.Count > 0)
                                         vOldCard.Add(vCards[0]);
                                 }
-                                if (vOldCard.Count > 0)
+                                bool ret = false;
+                                foreach (WSCard card in vOldCard)
                                 {
-                                    bool ret = false;
-                                    foreach (WSCard card in vOldCard)
+                                    //檢查名跟姓
+                                    for (int key = 0; key < card.Name.Count; key++)
                                     {
-                                        ret = false;
-                                        //檢查名跟姓
-                                        for (int key = 0; key < card.Name.Count; key++)
+                                        if (ret)//found
+                                            break;
+                                        for (int i = 0; i < aCard.Name.Count; i++)
                                         {
-                                            if (ret)//found
-                                                break;
-                                            for (int i = 0; i < aCard.Name.Count; i++)
+                                            if (card.Name[key].FirstName == aCard.Name[i].FirstName && card.Name[key].LastName == aCard.Name[i].LastName)
                                             {
-                                                if (card.Name[key].FirstName == aCard.Name[i].FirstName && card.Name[key].LastName == aCard.Name[i].LastName)
-                                                {
-                                                    ret = true;
-                                                    break;
-                                                }
+                                                ret = true;
+                                                break;
                                             }
                                         }
-                                        //found dual 這邊沒辦法分辨重複性而取更新性
-                                        if (ret)
-                                        {
-                                            //更新現有的
-                                            ws = db.SetCard(aCard);
-                                        }
-                                        else
-                                        {
-                                            //加入新的
-                                            ws = db.AddCard(aCard);
-                                        }
-                                        // Errors inside this loop are only logged. The loop goes
-                                        // on, and ws keeps the result of the last write.
-                                        if (!ws.Success)
-                                            WSLog.WriteLog(m_EnviObj, "SQLiteDB", LOG_LEVEL.MSG_ERROR, ws.RetMsg);
+                                    }
+                                    //found dual 這邊沒辦法分辨重複性而取更新性
+                                    if (ret)
+                                    {
+                                        //更新現有的: the card is written under the stored card's ID
+                                        WSField oldID = card.GetField(WCFieldID.ID);
+                                        aCard.SetField(ref oldID);
+                                        ws = db.SetCard(aCard);
+                                        break;
                                     }
                                 }
+                                if (!ret)
+                                {
+                                    //加入新的
+                                    ws = db.AddCard(aCard);
+                                }
+                                // A failed write is logged, and its result is returned.
+                                if (!ws.Success)
+                                    WSLog.WriteLog(m_EnviObj, "SQLiteDB", LOG_LEVEL.MSG_ERROR, ws.RetMsg);
                             }
                             else
                             {
@@ -845,6 +842,8 @@ namespace WCSQLDB
                             }
                         }
                     }
+                    else
+                        ws = db.AddCard(aCard);
                 }
                 else
                     ws = db.AddCard(aCard);

@@ -116,9 +116,9 @@ namespace WCSQLDB
 			{
 				sql = "Select ContactID From Contact Where LabelID = '" + LabelID + "' And bDelete = 0";
 			}
-			else if (WCSpecCategory.IsUnFiled(CategoryID))
+			else if (WCSpecCategory.IsRecycle(CategoryID))
 			{
-				//unfiled
+				//recycle
                 return GetDelectCardList(LabelID, out VCardID);
 			}
 			else
@@ -304,6 +304,7 @@ namespace WCSQLDB
 						if (strTmp.CompareTo(contactid) != 0 )
 						{
                             WSCard temp_Card = new WSCard(CARD_USE_FOR.CARD_USE_FOR_QUERY);
+							temp_Card.LabelID = (WCLabelID)labelid;
 							temp_Card.SetField(ref FieldContactID);
 							temp_Card.Category.FromDBString(categoryid);
 							for (int i = 0; i < temp_Card.Category.Count; i++)
@@ -374,7 +375,7 @@ namespace WCSQLDB
 
 		/// <summary>
 		/// Runs the query on its own QueryThread using the shared connection, and results come back
-		/// through Retcallback. The returned result is never set by this method.
+		/// through Retcallback. Success is set once the thread is started.
 		/// </summary>
 		public WSResult GetCard(QueryCondiction aQuery, Guid QueryID, DBLayer.ReturnGetCard Retcallback)
 		{
@@ -386,6 +387,7 @@ namespace WCSQLDB
 				QT.SetQuery(m_SqlConnect, aQuery, m_Category, QueryID, Retcallback);
 				m_QueryPool.Add(QT);
 				QT.start();
+				rel.Success = true;
 			}
 
 			return rel;

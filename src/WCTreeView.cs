@@ -57,10 +57,7 @@ namespace WCSQLDB
                 // The search also moves the tree's selection to the parent node.
                 if (FindNodeInHierarchy(Nodes, aCategory.ParentID))
                 {
-                    if (this.Nodes.Count == 1)
-                    {
-                        Nodes[0].Nodes.Add(aNode);
-                    }
+                    SelectedNode.Nodes.Add(aNode);
                 }
                 else
                 {

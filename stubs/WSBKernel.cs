@@ -230,10 +230,14 @@ namespace WSBKernel
         public List<WSCardOrganization> Organization = new List<WSCardOrganization>();
         public List<WSCardEMail> EMail = new List<WSCardEMail>();
 
+        /// <summary>
+        /// A new card has a fresh ID and an empty modified time, which SetCard fills in.
+        /// </summary>
         public WSCard(CARD_USE_FOR userFor)
         {
             UserFor = userFor;
             m_Fields[WCFieldID.ID] = new WSField(WCFieldID.ID, WSUtility.GetWCID());
+            m_Fields[WCFieldID.TIMEMODIFIED] = new WSField(WCFieldID.TIMEMODIFIED, "");
         }
 
         public string CardID

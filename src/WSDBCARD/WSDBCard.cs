@@ -485,8 +485,10 @@ namespace WCSQLDB.WSDBCARD
         public WSResult RestoreCards(List<string> vCardIDs)
         {
             // Only bDelete is cleared, and the stored category is untouched. All IDs share one
-            // transaction, and the result of the last update decides whether it is committed.
-            WSResult wsRet = null;
+            // transaction, and the result of the last update decides whether it is committed. An
+            // empty list commits nothing and succeeds.
+            WSResult wsRet = new WSResult();
+            wsRet.Success = true;
 
             SQLiteTransaction strans = null;
             m_DB.BeginTransaction(ref strans);
