@@ -201,7 +201,6 @@ namespace WCSQLDB
                 return errInfo;
             }
 
-            if (errInfo.Success)
             {
                 string strCommand = "Update Category Set ParentID = '" + EscapeSql(szParentID) + "' Where CategoryID like '%" + EscapeSql(szCategoryID) + "%';";
                 SQLiteCommand cmd = new SQLiteCommand(strCommand, m_DB.SqlConnect);
