@@ -384,8 +384,10 @@ namespace WCSQLDB.WSDBCARD
 
 
             // Fields are written only after the contact row exists. Any field failure rolls back
-            // the contact row too.
+            // the contact row too. A new contact starts not deleted, so bDel is set afterwards.
             wsRet = myContact.AddContact(cntCard);
+            if (wsRet.Success && cntCard.bDel)
+                wsRet = myContact.SetContact(cntCard);
             if (wsRet.Success)
             {
                 List<WCFieldID> arrID = new List<WCFieldID>();
