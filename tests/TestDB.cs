@@ -5,6 +5,10 @@ using WCSQLDB;
 using WSBKernel;
 using Xunit;
 
+// Mono 6.8 can fail to resolve SQLite's native library when the first calls into it come from
+// several threads at once, so the tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace WCSQLDB.Tests
 {
     /// <summary>
@@ -12,6 +16,10 @@ namespace WCSQLDB.Tests
     /// </summary>
     static class TestDB
     {
+        public static readonly string Root = WCSpecCategory.ConvertID2String(WCSpecCategory.GetRoot(WCLabelID.Contact));
+        public static readonly string UnFiled = WCSpecCategory.ConvertID2String(WCSpecCategory.GetUnFiled(WCLabelID.Contact));
+        public static readonly string Recycle = WCSpecCategory.ConvertID2String(WCSpecCategory.GetRecycle(WCLabelID.Contact));
+
         public static DBLabel Label(WCLabelID labelID)
         {
             DBLabel label = new DBLabel(labelID);
@@ -47,14 +55,61 @@ namespace WCSQLDB.Tests
             return Create(out DBid, out path, WCLabelID.Contact);
         }
 
-        public static WSCard Card(string firstName, string lastName, params string[] categoryNames)
+        public static WSCard Card(string firstName, string lastName, params string[] categoryIDs)
         {
             WSCard card = new WSCard(CARD_USE_FOR.LIST_CARD);
             card.LabelID = WCLabelID.Contact;
             card.Name.Add(new WSCardName { FirstName = firstName, LastName = lastName });
-            foreach (string name in categoryNames)
-                card.Category.Add(new WSCardCategory { Name = name });
+            foreach (string id in categoryIDs)
+                card.Category.AddCate(id);
             return card;
+        }
+
+        public static void SetTime(WSCard card, string time)
+        {
+            WSField field = new WSField(WCFieldID.TIMEMODIFIED, time);
+            card.SetField(ref field);
+        }
+
+        /// <summary>
+        /// Adds a category under the Contact label's root and returns its ID.
+        /// </summary>
+        public static string AddCategory(DBLayer layer, Guid DBid, string name)
+        {
+            Category category = new Category();
+            category.LabelID = (int)WCLabelID.Contact;
+            category.CategoryID = Guid.NewGuid().ToString();
+            category.CategoryName = name;
+            category.ParentID = Root;
+            WSResult ws = layer.GetDB(DBid).category.AddCategory(category);
+            Assert.True(ws.Success, ws.RetMsg);
+            return category.CategoryID;
+        }
+
+        public static int Count(DBLayer layer, Guid DBid, string categoryID)
+        {
+            int number = -1;
+            WSResult ws = layer.GetCardNumber(DBid, (int)WCLabelID.Contact, categoryID, ref number);
+            Assert.True(ws.Success, ws.RetMsg);
+            return number;
+        }
+
+        public static List<string> List(DBLayer layer, Guid DBid, string categoryID)
+        {
+            List<string> vCardID;
+            WSResult ws = layer.GetCardList(DBid, (int)WCLabelID.Contact, categoryID, out vCardID);
+            Assert.True(ws.Success, ws.RetMsg);
+            vCardID.Sort();
+            return vCardID;
+        }
+
+        public static List<string> IDs(params WSCard[] cards)
+        {
+            List<string> vCardID = new List<string>();
+            foreach (WSCard card in cards)
+                vCardID.Add(card.CardID);
+            vCardID.Sort();
+            return vCardID;
         }
 
         public static List<WSCard> Read(DBLayer layer, Guid DBid, string condiction)
