@@ -22,19 +22,28 @@ namespace WCSQLDB.Tests
             return TestDB.IDs(vCard.ToArray());
         }
 
+        /// <summary>
+        /// A file with the Contact and Organization labels and a card named Ann under each.
+        /// </summary>
+        private static DBLayer TwoLabels(out Guid DBid, out WSCard ann, out WSCard other)
+        {
+            string path;
+            DBLayer layer = TestDB.Create(out DBid, out path, WCLabelID.Contact, WCLabelID.Organization);
+            ann = TestDB.Card("Ann", "Lee");
+            other = TestDB.Card("Ann", "Kim");
+            other.LabelID = WCLabelID.Organization;
+            layer.AddCard(DBid, ann);
+            layer.AddCard(DBid, other);
+            layer.InitialQueryCondiction();
+            return layer;
+        }
+
         [Fact]
         public void GetCardReadsCardsByAConditionWithinTheLabel()
         {
             Guid DBid;
-            string path;
-            DBLayer layer = TestDB.Create(out DBid, out path, WCLabelID.Contact, WCLabelID.Organization);
-            WSCard ann = TestDB.Card("Ann", "Lee");
-            WSCard other = TestDB.Card("Ann", "Kim");
-            other.LabelID = WCLabelID.Organization;
-            layer.AddCard(DBid, ann);
-            layer.AddCard(DBid, other);
-
-            layer.InitialQueryCondiction();
+            WSCard ann, other;
+            DBLayer layer = TwoLabels(out DBid, out ann, out other);
             layer.SetQueryLabelID(WCLabelID.Contact);
             QueryCondiction cond = layer.CompleteQueryCondiction(FirstName(layer, "Ann", Compare_Condiction.EQUAL));
 
@@ -50,15 +59,8 @@ namespace WCSQLDB.Tests
         public void QueryOverSeveralLabelsFindsCardsOfEach()
         {
             Guid DBid;
-            string path;
-            DBLayer layer = TestDB.Create(out DBid, out path, WCLabelID.Contact, WCLabelID.Organization);
-            WSCard ann = TestDB.Card("Ann", "Lee");
-            WSCard other = TestDB.Card("Bea", "Kim");
-            other.LabelID = WCLabelID.Organization;
-            layer.AddCard(DBid, ann);
-            layer.AddCard(DBid, other);
-
-            layer.InitialQueryCondiction();
+            WSCard ann, other;
+            DBLayer layer = TwoLabels(out DBid, out ann, out other);
             layer.SetQueryLabelID(WCLabelID.Contact | WCLabelID.Organization);
 
             Assert.Equal(TestDB.IDs(ann, other), Get(layer, DBid, layer.CompleteQueryCondiction(null)));
