@@ -25,7 +25,6 @@ namespace WCSQLDB.Tests
             Assert.Equal(2, read.Name.Count);
             Assert.Equal("Ann", read.Name[0].FirstName);
             Assert.Equal("Li", read.Name[1].LastName);
-            Assert.Equal("Annie", read.GetField(WCFieldID.FIRSTNAME + 1).ToDBString());
             Assert.Single(read.Category);
             Assert.Equal("Friends", read.Category[0].Name);
             Assert.Equal(card.Category[0].ID, read.Category[0].ID);

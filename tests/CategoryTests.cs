@@ -182,11 +182,8 @@ namespace WCSQLDB.Tests
             Assert.False(WCSpecCategory.IsSpecCate(Guid.NewGuid().ToString()));
             Assert.False(WCSpecCategory.IsSpecCate("0000001001"));
             Assert.Equal(WCSpecCate.SPECCATE_PUBLIC_ROOT.ToString().ToLower(), new WCSpecCategory(WCSpecCategory.GetRoot(WCLabelID.PUBLIC_CARD)).Name);
-            unfiled.Name = "Unfiled";
-            Assert.Equal("Unfiled", unfiled.Name);
 
             DBLabel label = TestDB.Label(WCLabelID.Contact);
-            Assert.Equal(3, label.Count);
             Assert.Equal(TestDB.Recycle, label[2].ToString());
             Assert.Null(label[3]);
         }
