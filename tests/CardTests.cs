@@ -217,6 +217,25 @@ namespace WCSQLDB.Tests
         }
 
         [Fact]
+        public void ARefusedCategoryChangeLeavesLaterChangesToBeSaved()
+        {
+            Guid DBid;
+            string path;
+            DBLayer layer = TestDB.Create(out DBid, out path, WCLabelID.Contact);
+            WSCard ann = TestDB.Card("Ann", "Lee", TestDB.UnFiled);
+            layer.AddCard(DBid, ann);
+
+            ann.Category.Clear();
+            Assert.Equal(13, layer.ModifyCardCategory(DBid, ann).RetCode);
+            WSCard bea = TestDB.Card("Bea", "Kim", TestDB.UnFiled);
+            Assert.True(layer.AddCard(DBid, bea).Success);
+
+            layer.CloseDB(DBid);
+            layer.OpenDB(path, new List<DBLabel> { TestDB.Label(WCLabelID.Contact) }, false, out DBid);
+            Assert.Equal(TestDB.IDs(ann, bea), TestDB.List(layer, DBid, TestDB.UnFiled));
+        }
+
+        [Fact]
         public void RecycleBinTakesRestoresAndDeletesCards()
         {
             Guid DBid;

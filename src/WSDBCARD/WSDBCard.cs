@@ -104,10 +104,10 @@ namespace WCSQLDB.WSDBCARD
             // ToDBString, so they stay equal.
             WSResult wsRet = new WSResult();
             SQLiteTransaction strans = null;
-            m_DB.BeginTransaction(ref strans);
 
             if (aCard.m_Card.Category.Count > 0)
             {
+                m_DB.BeginTransaction(ref strans);
                 Contact coddss = new Contact();
                 coddss.CategoryID = aCard.m_Card.Category.ToDBString();
                 coddss.ContactID = aCard.m_Card.CardID; ;
@@ -134,6 +134,8 @@ namespace WCSQLDB.WSDBCARD
                     else
                         m_DB.EndTransaction(ref strans);
                 }
+                else
+                    m_DB.Rollback(ref strans);
                 return wsRet;
             }
             else
