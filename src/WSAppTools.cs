@@ -27,9 +27,11 @@ namespace WCSQLDB
             WSResult Result;
 
             int SucessNum = 0;
+            int DoneNum = 0;
             float currPercent = 0;
             foreach (WSCard card in m_vCard)
             {
+                DoneNum++;
                 if (card != null)
                 {
                     card.PackExtraInfo();
@@ -45,17 +47,17 @@ namespace WCSQLDB
                         WSCard RetCard = card;
                         if (!Result.Success)
                         {
-                            //-添加失败
-                            m_RetcallBack(m_CommandID, ref RetCard, SQLCommandState.COMMAND_NOT_FINISH, currPercent);
+                            //-添加失败: the last card ends the batch even when it fails
+                            m_RetcallBack(m_CommandID, ref RetCard, DoneNum < m_vCard.Count ? SQLCommandState.COMMAND_NOT_FINISH : SQLCommandState.COMMAND_FINISH, currPercent);
                         }
                         else
                         {
                             SucessNum++;
                             currPercent = ((float)SucessNum / m_vCard.Count) * 100;
                             //-添加成功
-                            if (SucessNum < m_vCard.Count)
+                            if (DoneNum < m_vCard.Count)
                                 m_RetcallBack(m_CommandID, ref RetCard, SQLCommandState.COMMAND_NOT_FINISH, currPercent);
-                            else if (SucessNum == m_vCard.Count)
+                            else if (DoneNum == m_vCard.Count)
                                 m_RetcallBack(m_CommandID, ref RetCard, SQLCommandState.COMMAND_FINISH, currPercent);
                         }
                     }
@@ -176,6 +178,7 @@ namespace WCSQLDB
                         Num++;
                         #endregion
                     }
+                    DataReader.Close();
 
                     if (m_bAbort)
                     {
@@ -193,6 +196,12 @@ namespace WCSQLDB
                             }
                             m_RetcallBack(m_QueryID, ref RetCard, SQLCommandState.COMMAND_FINISH);
                         }
+                        else
+                        {
+                            // No card matched: the caller still learns that the query is over.
+                            WSCard RetCard = null;
+                            m_RetcallBack(m_QueryID, ref RetCard, SQLCommandState.COMMAND_FINISH);
+                        }
                     }
 
                     Result.Success = true;
@@ -202,6 +211,10 @@ namespace WCSQLDB
                     Result.Success = false;
                     Result.RetMsg = ex.Message;
                     Result.RetCode = -1;
+                    // A failed query stops as a suspended one does, so the caller does not wait
+                    // for it; no card comes with it.
+                    WSCard RetCard = null;
+                    m_RetcallBack(m_QueryID, ref RetCard, SQLCommandState.COMMAND_SUSPEND);
                 }
             }
             #endregion

@@ -134,20 +134,33 @@ namespace WCSQLDB.Tests
             Guid reportedID = Guid.Empty;
             ManualResetEvent finished = new ManualResetEvent(false);
 
-            Guid CommandID;
-            WSResult ws = layer.AddCard(DBid, vCard, (Guid id, ref WSCard card, SQLCommandState state, float percent) =>
+            DBLayer.ReturnAddCard callback = (Guid id, ref WSCard card, SQLCommandState state, float percent) =>
             {
                 reportedID = id;
                 percents.Add(percent);
                 if (state == SQLCommandState.COMMAND_FINISH)
                     finished.Set();
-            }, out CommandID);
+            };
+
+            Guid CommandID;
+            WSResult ws = layer.AddCard(DBid, vCard, callback, out CommandID);
 
             Assert.True(ws.Success, ws.RetMsg);
             Assert.True(finished.WaitOne(10000));
             Assert.Equal(CommandID, reportedID);
             Assert.Equal(new List<float> { 50, 100 }, percents);
             Assert.Equal(TestDB.IDs(vCard.ToArray()), TestDB.List(layer, DBid, TestDB.Root));
+
+            // A last card that can't be stored, having no ID, still ends the batch.
+            WSCard noID = TestDB.Card("Cy", "Wu");
+            WSField empty = new WSField(WCFieldID.ID, "");
+            noID.SetField(ref empty);
+            finished.Reset();
+            Guid otherDB;
+            DBLayer other = TestDB.Create(out otherDB);
+            Assert.True(other.AddCard(otherDB, new List<WSCard> { TestDB.Card("Dee", "Fox"), noID }, callback, out CommandID).Success);
+            Assert.True(finished.WaitOne(10000));
+            Assert.Equal(1, TestDB.Count(other, otherDB, TestDB.Root));
         }
 
         [Fact]

@@ -120,20 +120,35 @@ namespace WCSQLDB.Tests
             layer.AddCard(DBid, ann);
             layer.AddCard(DBid, bea);
             List<WSCard> vCard = new List<WSCard>();
-            ManualResetEvent finished = new ManualResetEvent(false);
+            SQLCommandState last = SQLCommandState.COMMAND_START;
+            AutoResetEvent ended = new AutoResetEvent(false);
+            DBLayer.ReturnGetCard callback = (Guid id, ref WSCard card, SQLCommandState state) =>
+            {
+                if (card != null)
+                    vCard.Add(card);
+                last = state;
+                if (state == SQLCommandState.COMMAND_FINISH || state == SQLCommandState.COMMAND_SUSPEND)
+                    ended.Set();
+            };
 
             Guid QueryID;
-            WSResult ws = layer.GetCard(DBid, new QueryCondiction("bDelete = 0"), out QueryID, (Guid id, ref WSCard card, SQLCommandState state) =>
-            {
-                vCard.Add(card);
-                if (state == SQLCommandState.COMMAND_FINISH)
-                    finished.Set();
-            });
+            WSResult ws = layer.GetCard(DBid, new QueryCondiction("bDelete = 0"), out QueryID, callback);
 
             Assert.True(ws.Success, ws.RetMsg);
-            Assert.True(finished.WaitOne(10000));
+            Assert.True(ended.WaitOne(10000));
+            Assert.Equal(SQLCommandState.COMMAND_FINISH, last);
             Assert.Equal(TestDB.IDs(ann, bea), TestDB.IDs(vCard.ToArray()));
             Assert.Equal("Bea", vCard.Find(c => c.CardID == bea.CardID).Name[0].FirstName);
+
+            // A query that finds nothing finishes too, and one that fails stops.
+            vCard.Clear();
+            layer.GetCard(DBid, new QueryCondiction("bDelete = 2"), out QueryID, callback);
+            Assert.True(ended.WaitOne(10000));
+            Assert.Equal(SQLCommandState.COMMAND_FINISH, last);
+            layer.GetCard(DBid, new QueryCondiction("NoSuchColumn = 0"), out QueryID, callback);
+            Assert.True(ended.WaitOne(10000));
+            Assert.Equal(SQLCommandState.COMMAND_SUSPEND, last);
+            Assert.Empty(vCard);
         }
 
         [Fact]
