@@ -97,7 +97,7 @@ namespace WCSQLDB
             // categories go straight to the insert.
             if (aCategory.ParentID.CompareTo(WCSpecCategory.ConvertID2String(WCSpecCate.ROOT)) != 0)
             {
-                strCommand = "Select count(*) from Category Where CategoryID like '%" + EscapeSql(aCategory.ParentID.ToString()) + "%' And LabelID = '" + aCategory.LabelID.ToString() + "';";
+                strCommand = "Select count(*) from Category Where CategoryID like '" + EscapeSql(aCategory.ParentID.ToString()) + "' And LabelID = '" + aCategory.LabelID.ToString() + "';";
                 int nCount = 0;
                 errInfo = m_DB.ExCuteComand(strCommand, out nCount);
                 if (!errInfo.Success)
@@ -170,7 +170,7 @@ namespace WCSQLDB
                 return errInfo;
             }
 
-            strCommand = "Update Category Set CategoryName = '" + EscapeSql(szCategoryName) + "' where CategoryID like '%" + EscapeSql(szCategoryID) + "%';";                        
+            strCommand = "Update Category Set CategoryName = '" + EscapeSql(szCategoryName) + "' where CategoryID like '" + EscapeSql(szCategoryID) + "';";                        
             // The UPDATE is run through ExecuteReader. Success here only means no exception was
             // thrown, even if no row matched.
             SQLiteCommand cmd = new SQLiteCommand(strCommand, m_DB.SqlConnect);
@@ -179,6 +179,7 @@ namespace WCSQLDB
             try
             {
                 dr = cmd.ExecuteReader();
+                dr.Close();
                 errInfo.Success = true;
             }
             catch (Exception e)
@@ -202,13 +203,14 @@ namespace WCSQLDB
             }
 
             {
-                string strCommand = "Update Category Set ParentID = '" + EscapeSql(szParentID) + "' Where CategoryID like '%" + EscapeSql(szCategoryID) + "%';";
+                string strCommand = "Update Category Set ParentID = '" + EscapeSql(szParentID) + "' Where CategoryID like '" + EscapeSql(szCategoryID) + "';";
                 SQLiteCommand cmd = new SQLiteCommand(strCommand, m_DB.SqlConnect);
                 cmd.CommandType = CommandType.Text;
                 SQLiteDataReader dr;
                 try
                 {
                     dr = cmd.ExecuteReader();
+                    dr.Close();
                     errInfo.Success = true;
                 }
                 catch (Exception e)
@@ -235,7 +237,7 @@ namespace WCSQLDB
             // LabelID stays 0 when there is no connection or no matching row, and 0 is taken to
             // mean the category does not exist.
             int LabelID = 0;
-            string strCommand = @"Select LabelID From Category Where CategoryID like '%" + EscapeSql(szCategoryID) + @"%';";
+            string strCommand = @"Select LabelID From Category Where CategoryID like '" + EscapeSql(szCategoryID) + @"';";
             SQLiteCommand myCom = new SQLiteCommand(strCommand, m_DB.SqlConnect);
             SQLiteDataReader myReader;
             if (m_DB.SqlConnect != null)
@@ -247,6 +249,7 @@ namespace WCSQLDB
                     {
                         LabelID = myReader.GetInt32(0);
                     }
+                    myReader.Close();
                 }
                 catch (InvalidOperationException errIn)
                 {
@@ -283,7 +286,7 @@ namespace WCSQLDB
                 if (errInfo.Success)
                 {
                     // The category row is removed only after every card no longer lists it.
-                    strCommand = "Delete From Category Where CategoryID like '%" + EscapeSql(szCategoryID.ToString()) + "%' And LabelID = '" + LabelID.ToString() + "';";
+                    strCommand = "Delete From Category Where CategoryID like '" + EscapeSql(szCategoryID.ToString()) + "' And LabelID = '" + LabelID.ToString() + "';";
                     errInfo = m_DB.ExCuteComand(strCommand);
                     if (errInfo.Success)
                         m_DB.EndTransaction(ref trans);
@@ -303,7 +306,7 @@ namespace WCSQLDB
             }
             else
             {
-                strCommand = "Delete From Category Where CategoryID like '%" + EscapeSql(szCategoryID.ToString()) + "%' And LabelID = '" + LabelID.ToString() + "';";
+                strCommand = "Delete From Category Where CategoryID like '" + EscapeSql(szCategoryID.ToString()) + "' And LabelID = '" + LabelID.ToString() + "';";
                 errInfo = m_DB.ExCuteComand(strCommand);
                 if (errInfo.Success)
                     m_DB.EndTransaction(ref trans);

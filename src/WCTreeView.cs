@@ -22,15 +22,15 @@ namespace WCSQLDB
         }
 
         /// <summary>
-        /// Depth-first search that matches node Name (the category ID) case-insensitively by
-        /// containment and selects the first hit. Callers rely on SelectedNode being the found node
+        /// Depth-first search that matches node Name (the category ID) case-insensitively as a
+        /// whole and selects the first hit. Callers rely on SelectedNode being the found node
         /// after a true result.
         /// </summary>
         private bool FindNodeInHierarchy(TreeNodeCollection nodes, string strSearchValue)
         {
             for (int i = 0; i < nodes.Count; i++)      // check if the current nodes contains the item
             {
-                if (nodes[i].Name.ToUpper().Contains(strSearchValue.ToUpper()))
+                if (nodes[i].Name.ToUpper() == strSearchValue.ToUpper())
                 {
                     this.SelectedNode = nodes[i];
                     this.Select();

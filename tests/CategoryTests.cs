@@ -55,6 +55,18 @@ namespace WCSQLDB.Tests
             Assert.False(tree.Nodes[0].Nodes.ContainsKey(b.CategoryID));
             Assert.False(tree.IsCategoryExist(b.CategoryID));
             Assert.Equal((int)WSErrCode.CATEGORY_READONLY, tree.DeleteCategory(TestDB.UnFiled).RetCode);
+
+            // An ID that is part of an ID earlier in the tree names only its own category.
+            Category longer = Record("Longer", TestDB.Root);
+            Category shorter = Record("Short", TestDB.Root);
+            shorter.CategoryID = longer.CategoryID.Substring(0, 8);
+            tree.AddCategoryNode(longer);
+            tree.AddCategoryNode(shorter);
+            Assert.True(tree.SetCategoryName((int)WCLabelID.Contact, shorter.CategoryID, "Shorter").Success);
+            Assert.Equal("Longer", tree.Nodes[0].Nodes[longer.CategoryID].Text);
+            Assert.Equal("Longer", tree.GetCategoyName(longer.CategoryID));
+            Assert.True(tree.DeleteCategory(shorter.CategoryID).Success);
+            Assert.True(tree.IsCategoryExist(longer.CategoryID));
         }
 
         [Fact]
