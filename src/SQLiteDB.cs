@@ -374,8 +374,9 @@ namespace WCSQLDB
 		}
 
 		/// <summary>
-		/// Runs the query on its own QueryThread using the shared connection, and results come back
-		/// through Retcallback. Success is set once the thread is started.
+		/// Runs the query on its own QueryThread through a connection of its own, since one
+		/// connection must not be used from two threads at once, and results come back through
+		/// Retcallback. Success is set once the thread is started.
 		/// </summary>
 		public WSResult GetCard(QueryCondiction aQuery, Guid QueryID, DBLayer.ReturnGetCard Retcallback)
 		{
@@ -384,7 +385,11 @@ namespace WCSQLDB
 			QueryThread QT = new QueryThread();
 			if (QT != null)
 			{
-				QT.SetQuery(m_SqlConnect, aQuery, m_Category, QueryID, Retcallback);
+				SQLiteDB queryDB = new SQLiteDB(ref m_enviObj);
+				rel = queryDB.OpenFile(m_DBPath);
+				if (!rel.Success)
+					return rel;
+				QT.SetQuery(queryDB.SqlConnect, aQuery, queryDB.category, QueryID, Retcallback);
 				m_QueryPool.Add(QT);
 				QT.start();
 				rel.Success = true;

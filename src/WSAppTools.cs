@@ -216,6 +216,8 @@ namespace WCSQLDB
                     WSCard RetCard = null;
                     m_RetcallBack(m_QueryID, ref RetCard, SQLCommandState.COMMAND_SUSPEND);
                 }
+                // The connection is the query's own, so it ends with the query.
+                m_SqlConnect.Close();
             }
             #endregion
         }

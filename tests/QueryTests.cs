@@ -151,36 +151,58 @@ namespace WCSQLDB.Tests
             Assert.Empty(vCard);
         }
 
-        [Fact]
-        public void SuspendQueryStopsARunningQuery()
+        /// <summary>
+        /// Starts a background query over two cards and holds it in the callback after its first
+        /// card while the caller acts; returns the last state and the IDs of the cards reported.
+        /// </summary>
+        private static SQLCommandState HoldQuery(Action<DBLayer, Guid, Guid> act, out List<string> vCardID, out List<string> stored)
         {
             Guid DBid;
             DBLayer layer = TestDB.Create(out DBid);
-            layer.AddCard(DBid, TestDB.Card("Ann", "Lee"));
-            layer.AddCard(DBid, TestDB.Card("Bea", "Kim"));
+            WSCard ann = TestDB.Card("Ann", "Lee");
+            WSCard bea = TestDB.Card("Bea", "Kim");
+            layer.AddCard(DBid, ann);
+            layer.AddCard(DBid, bea);
+            stored = TestDB.IDs(ann, bea);
             ManualResetEvent started = new ManualResetEvent(false);
-            ManualResetEvent suspended = new ManualResetEvent(false);
+            ManualResetEvent acted = new ManualResetEvent(false);
             ManualResetEvent ended = new ManualResetEvent(false);
             SQLCommandState last = SQLCommandState.COMMAND_NOT_FINISH;
+            List<WSCard> vCard = new List<WSCard>();
 
             Guid QueryID;
             layer.GetCard(DBid, new QueryCondiction("bDelete = 0"), out QueryID, (Guid id, ref WSCard card, SQLCommandState state) =>
             {
                 last = state;
+                if (card != null)
+                    vCard.Add(card);
                 if (state == SQLCommandState.COMMAND_START)
                 {
                     started.Set();
-                    suspended.WaitOne(10000);
+                    acted.WaitOne(10000);
                 }
                 else
                     ended.Set();
             });
             Assert.True(started.WaitOne(10000));
-            layer.SuspendQuery(DBid, QueryID);
-            suspended.Set();
+            act(layer, DBid, QueryID);
+            acted.Set();
 
             Assert.True(ended.WaitOne(10000));
-            Assert.Equal(SQLCommandState.COMMAND_SUSPEND, last);
+            vCardID = TestDB.IDs(vCard.ToArray());
+            return last;
+        }
+
+        [Fact]
+        public void SuspendQueryStopsARunningQueryAndClosingTheFileDoesNot()
+        {
+            List<string> vCardID, stored;
+            Assert.Equal(SQLCommandState.COMMAND_SUSPEND, HoldQuery((layer, DBid, QueryID) => layer.SuspendQuery(DBid, QueryID), out vCardID, out stored));
+
+            // The query reads through its own connection, so the caller's use of the file does not
+            // break it.
+            Assert.Equal(SQLCommandState.COMMAND_FINISH, HoldQuery((layer, DBid, QueryID) => layer.CloseDB(DBid), out vCardID, out stored));
+            Assert.Equal(stored, vCardID);
         }
 
         [Fact]
