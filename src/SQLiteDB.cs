@@ -794,7 +794,7 @@ namespace WCSQLDB
 					rel.Success = true;
 					return rel;
 				}
-				catch (System.InvalidOperationException ex)
+				catch (System.Exception ex)
 				{
 					rel.Success = false;
 					rel.RetMsg = ex.Message;
@@ -923,8 +923,11 @@ namespace WCSQLDB
 					// process's current directory.
 					sr = new StreamReader("WCSQL.sql");
 				}
-				catch (InvalidOperationException ex)
+				catch (Exception ex)
 				{
+					// The new connection is closed again, so a failed create leaves nothing open.
+					SqlConnect.Close();
+					m_SqlConnect = null;
 					rel.RetMsg = ex.Message;
 					rel.Success = false;
 					rel.RetCode = RetCodeDef.RetCode_CreateDBError;
@@ -950,8 +953,11 @@ namespace WCSQLDB
 							sqlite_command.ExecuteNonQuery();
 							createsql = "";
 						}
-						catch (InvalidOperationException ex)
+						catch (Exception ex)
 						{
+							sr.Close();
+							SqlConnect.Close();
+							m_SqlConnect = null;
 							rel.RetMsg = ex.Message;
 							rel.RetCode = RetCodeDef.RetCode_CreateDBError;
 							rel.Success = false;
@@ -959,6 +965,7 @@ namespace WCSQLDB
 						}
 					}
 				}
+				sr.Close();
 				//建立初始類別
 				rel = InitialTable(vDBLabel);
 
@@ -994,8 +1001,8 @@ namespace WCSQLDB
 			}
 
 			// For each label the root category is added first and the others after it, each with
-			// the label's root as parent. A label without a root entry still gets its other
-			// categories.
+			// the label's root as parent. The first category that can't be added, such as one of a
+			// label without a root entry, ends the creation with its error.
 			foreach (DBLabel awDBLabel in vDBLabel)
 			{
 				aDBLabel = awDBLabel;
@@ -1015,6 +1022,8 @@ namespace WCSQLDB
 						aCategory.ParentID = WCSpecCategory.ConvertID2String(WCSpecCate.WCSpecCate_ROOT);
 						aCategory.CategoryName = WSCate.Name;
 						rel = m_Category.AddCategory(aCategory);
+						if (!rel.Success)
+							return rel;
 						break;
 					}
 				}
@@ -1029,11 +1038,13 @@ namespace WCSQLDB
 						aCategory.ParentID = WCSpecCategory.ConvertID2String(WCSpecCategory.GetRoot(awDBLabel.LabelID));
 						aCategory.CategoryName = WSCate.Name;
 						rel = m_Category.AddCategory(aCategory);
+						if (!rel.Success)
+							return rel;
 					}
 				}
 
 			}
-			// Success is reported whatever the single AddCategory calls returned.
+			// Success is reported once every category is added.
 			rel.RetCode = RetCodeDef.RetCode_OK;
 			rel.Success = true;
 

@@ -183,6 +183,8 @@ namespace WCSQLDB.Tests
             card.UserFor = CARD_USE_FOR.CARD_FOR_ACT;
             Assert.True(layer.SetCard(DBid, card).Success);
             Assert.Single(TestDB.ReadOne(layer, DBid, card.CardID).Name);
+
+            Assert.Equal((int)RT_CODE.RTC_CARD_INVALID, layer.SetCard(DBid, null).RetCode);
         }
 
         [Fact]

@@ -24,6 +24,22 @@ namespace WCSQLDB.Tests
             Assert.Equal(3, count);
             Assert.True(db.category.IsCategoryExist(WCSpecCategory.ConvertID2String(WCSpecCategory.GetRecycle(WCLabelID.Contact))));
             Assert.True(db.category.IsCategoryExist(WCSpecCategory.ConvertID2String(WCSpecCategory.GetUnFiled(WCLabelID.Organization))));
+
+            // Without the schema script in the current folder, creating fails and opens nothing.
+            string here = Directory.GetCurrentDirectory();
+            Directory.SetCurrentDirectory(TestDB.NewFolder());
+            try
+            {
+                Guid noScriptID;
+                WSResult ws = layer.CreateDB(TestDB.NewFolder(), "cards.db", new List<DBLabel> { TestDB.Label(WCLabelID.Contact) }, out noScriptID);
+                Assert.False(ws.Success);
+                Assert.Equal(RetCodeDef.RetCode_CreateDBError, ws.RetCode);
+                Assert.Equal(Guid.Empty, noScriptID);
+            }
+            finally
+            {
+                Directory.SetCurrentDirectory(here);
+            }
         }
 
         [Fact]

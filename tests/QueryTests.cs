@@ -218,6 +218,8 @@ namespace WCSQLDB.Tests
             int number = 0;
             Assert.True(layer.GetCardNumber(DBid, new QueryCondiction("Select Count(*) From Contact Where LabelID = '1'"), ref number).Success);
             Assert.Equal(3, number);
+            // A statement that fails is reported, not thrown.
+            Assert.False(layer.GetCardNumber(DBid, new QueryCondiction("Select Count(*) From NoSuchTable"), ref number).Success);
             Assert.Equal(2, TestDB.Count(layer, DBid, TestDB.Root));
             Assert.Equal(1, TestDB.Count(layer, DBid, TestDB.Recycle));
             Assert.Equal(1, TestDB.Count(layer, DBid, friends));

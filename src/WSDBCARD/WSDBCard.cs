@@ -116,9 +116,10 @@ namespace WCSQLDB.WSDBCARD
 
                 // Writes the card's TIMEMODIFIED value as it stands. The time is not refreshed
                 // here.
-                UpdateMdyTimeField(aCard);
+                wsRet = UpdateMdyTimeField(aCard);
 
-                wsRet = myContact.SetContact(coddss);
+                if (wsRet.Success)
+                    wsRet = myContact.SetContact(coddss);
                 if (wsRet.Success)
                 {
                     WSField modifytime = new WSField(WCFieldID.CATEGORY, aCard.m_Card.Category.ToDBString());
@@ -227,7 +228,7 @@ namespace WCSQLDB.WSDBCARD
                 {
                     // should exist in categorylist
                     strCategoryName = m_DB.category.GetCategoryName(strCategoryID);
-                    if (strCategoryName.Length < 0)
+                    if (strCategoryName.Length <= 0)
                     {
                         // not exist, invalid
                         wsRet.Success = false;
@@ -489,8 +490,8 @@ namespace WCSQLDB.WSDBCARD
         public WSResult RestoreCards(List<string> vCardIDs)
         {
             // Only bDelete is cleared, and the stored category is untouched. All IDs share one
-            // transaction, and the result of the last update decides whether it is committed. An
-            // empty list commits nothing and succeeds.
+            // transaction, and the result of the last update decides whether it is committed or
+            // rolled back. An empty list commits nothing and succeeds.
             WSResult wsRet = new WSResult();
             wsRet.Success = true;
 
@@ -509,6 +510,8 @@ namespace WCSQLDB.WSDBCARD
             {
                 m_DB.EndTransaction(ref strans);
             }
+            else
+                m_DB.Rollback(ref strans);
             return wsRet;
         }
 
@@ -522,8 +525,9 @@ namespace WCSQLDB.WSDBCARD
             // validation.
             bool bNeedSet = false;
             // set category
-            // should not add root-category
-            for (int i = 0; i < aCard.m_Card.Category.Count; i++)
+            // should not add root-category; a card or category list that is missing is left to
+            // the checks below
+            for (int i = 0; aCard.m_Card != null && aCard.m_Card.Category != null && i < aCard.m_Card.Category.Count; i++)
             {
                 if (WCSpecCategory.IsRoot(aCard.m_Card.Category[i].ID))
                 {
