@@ -143,6 +143,7 @@ namespace WCSQLDB
 						contactid = sqlReader.GetString(0);
 						VCardID.Add(contactid);
 					}
+					sqlReader.Close();
 
 					rel.Success = true;
 				}
@@ -188,6 +189,7 @@ namespace WCSQLDB
                         contactid = sqlReader.GetString(0);
                         VCardID.Add(contactid);
                     }
+                    sqlReader.Close();
 
                     rel.Success = true;
                 }
@@ -320,6 +322,7 @@ namespace WCSQLDB
 						else
 							vCard[vCard.Count - 1].SetField(ref FieldData);
 					}
+					sqlReader.Close();
 
 
 					// Runs after all rows are read, so each card has its full field set before its
@@ -699,6 +702,7 @@ namespace WCSQLDB
 						aFD.Value = Value;
 						vFieldData.Add(aFD);
 					}
+					sqlReader.Close();
 					rel.Success = true;
 				}
 				catch (Exception ex)
