@@ -521,13 +521,31 @@ namespace WCSQLDB.WSDBCARD
         //   Return Value: WSResult
         public WSResult SetCard(WSDBCard aCard)
         {
-            // Same category normalization as AddCard, applied to the caller's card before
-            // validation.
+            WSResult wsRet = new WSResult();
+
+            // 安全判断
+            if (aCard.m_Card == null)
+            {
+                wsRet.Success = false;
+                wsRet.RetMsg = "Card is invaild";
+                wsRet.RetCode = 18;
+                return wsRet;
+            }
+
+            if (aCard.m_Card.Category == null)
+            {
+                wsRet.Success = false;
+                wsRet.RetMsg = "Card is invaild";
+                wsRet.RetCode = 18;
+                return wsRet;
+            }
+
+            // Same category normalization as AddCard, applied to the caller's card before the
+            // remaining validation.
             bool bNeedSet = false;
             // set category
-            // should not add root-category; a card or category list that is missing is left to
-            // the checks below
-            for (int i = 0; aCard.m_Card != null && aCard.m_Card.Category != null && i < aCard.m_Card.Category.Count; i++)
+            // should not add root-category
+            for (int i = 0; i < aCard.m_Card.Category.Count; i++)
             {
                 if (WCSpecCategory.IsRoot(aCard.m_Card.Category[i].ID))
                 {
@@ -562,25 +580,6 @@ namespace WCSQLDB.WSDBCARD
                 aCard.m_Card.Category.RemoveAll();
 
                 aCard.m_Card.Category.AddCate(WCSpecCategory.ConvertID2String(WCSpecCategory.GetUnFiled(aCard.m_Card.LabelID)));
-            }
-
-            WSResult wsRet = new WSResult();
-
-            // 安全判断
-            if (aCard.m_Card == null)
-            {
-                wsRet.Success = false;
-                wsRet.RetMsg = "Card is invaild";
-                wsRet.RetCode = 18;
-                return wsRet;
-            }
-
-            if (aCard.m_Card.Category == null)
-            {
-                wsRet.Success = false;
-                wsRet.RetMsg = "Card is invaild";
-                wsRet.RetCode = 18;
-                return wsRet;
             }
 
             // An empty category list is rejected with code 18 before any transaction is opened.
