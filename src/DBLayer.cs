@@ -111,7 +111,7 @@ namespace WCSQLDB
             else
             {
                 wsRet.Success = false;
-                wsRet.RetCode = 17;
+                wsRet.RetCode = (int)RT_CODE.RTC_DB_INITIAL_FAILED;
                 wsRet.RetMsg = "DB initial failed";
             }
             return wsRet;

@@ -631,7 +631,7 @@ namespace WCSQLDB
 			else
 			{
 				rel.Success = false;
-				rel.RetCode = 15;
+				rel.RetCode = RetCodeDef.RetCode_CardNotExist;
 				rel.RetMsg = "Contact isn't exist.";
 			}
 

@@ -142,7 +142,7 @@ namespace WCSQLDB.WSDBCARD
             else
             {
                 wsRet.Success = false;
-                wsRet.RetCode = 13;
+                wsRet.RetCode = (int)RT_CODE.RTC_CATEGORY_IS_NOT_EXIST;
                 wsRet.RetMsg = "Category is invalid";
 
                 return wsRet;
@@ -184,7 +184,7 @@ namespace WCSQLDB.WSDBCARD
             else
             {
                 wsRet.Success = false;
-                wsRet.RetCode = 18;
+                wsRet.RetCode = (int)RT_CODE.RTC_CARD_INVALID;
                 wsRet.RetMsg = "ModifyCardField failed.";
             }
 
@@ -232,7 +232,7 @@ namespace WCSQLDB.WSDBCARD
                     {
                         // not exist, invalid
                         wsRet.Success = false;
-                        wsRet.RetCode = 13;
+                        wsRet.RetCode = (int)RT_CODE.RTC_CATEGORY_IS_NOT_EXIST;
                         wsRet.RetMsg = "Category is not exist";
                         return wsRet;
                     }
@@ -472,14 +472,14 @@ namespace WCSQLDB.WSDBCARD
                 else
                 {
                     wsret.RetMsg = "Delete contact failed.";
-                    wsret.RetCode = 1;
+                    wsret.RetCode = (int)RT_CODE.RTC_FAIL;
                     m_DB.Rollback(ref strans);
                 }
             }
             else
             {
                 wsret.RetMsg = "Delete fields failed.";
-                wsret.RetCode = 1;
+                wsret.RetCode = (int)RT_CODE.RTC_FAIL;
                 m_DB.Rollback(ref strans);
             }
 
@@ -503,7 +503,7 @@ namespace WCSQLDB.WSDBCARD
                 if (m_DB != null)
                     wsRet = m_DB.ExCuteComand(strCmd);
                 else
-                { m_DB.Rollback(ref strans); wsRet.Success = false; wsRet.RetMsg = "DB isn't connected."; wsRet.RetCode = 5; return wsRet; }
+                { m_DB.Rollback(ref strans); wsRet.Success = false; wsRet.RetMsg = "DB isn't connected."; wsRet.RetCode = (int)RT_CODE.RTC_DB_CONNECTION_ERROR; return wsRet; }
             }
 
             if (wsRet.Success)
@@ -528,7 +528,7 @@ namespace WCSQLDB.WSDBCARD
             {
                 wsRet.Success = false;
                 wsRet.RetMsg = "Card is invaild";
-                wsRet.RetCode = 18;
+                wsRet.RetCode = (int)RT_CODE.RTC_CARD_INVALID;
                 return wsRet;
             }
 
@@ -536,7 +536,7 @@ namespace WCSQLDB.WSDBCARD
             {
                 wsRet.Success = false;
                 wsRet.RetMsg = "Card is invaild";
-                wsRet.RetCode = 18;
+                wsRet.RetCode = (int)RT_CODE.RTC_CARD_INVALID;
                 return wsRet;
             }
 
@@ -587,7 +587,7 @@ namespace WCSQLDB.WSDBCARD
             {
                 wsRet.Success = false;
                 wsRet.RetMsg = "Card is invaild";
-                wsRet.RetCode = 18;
+                wsRet.RetCode = (int)RT_CODE.RTC_CARD_INVALID;
                 return wsRet;
             }
 
@@ -595,7 +595,7 @@ namespace WCSQLDB.WSDBCARD
             {
                 wsRet.Success = false;
                 wsRet.RetMsg = "Card is invalid";
-                wsRet.RetCode = 18;
+                wsRet.RetCode = (int)RT_CODE.RTC_CARD_INVALID;
                 return wsRet;
             }
             SQLiteTransaction strans = null;
@@ -629,7 +629,7 @@ namespace WCSQLDB.WSDBCARD
                 {
                     //修改失败
                     wsRet.Success = false;
-                    wsRet.RetCode = 15;
+                    wsRet.RetCode = (int)RT_CODE.RTC_CONTACT_IS_NOT_EXIST;
                     wsRet.RetMsg = "Contact isn't exist.";
 
                     m_DB.Rollback(ref strans);
