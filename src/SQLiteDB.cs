@@ -277,7 +277,7 @@ namespace WCSQLDB
 					string categoryid;
 
 					int fieldid;
-					string fieldid_str;
+					string fieldvalue;
 
 					WSField FieldContactID;
 					WSField FieldData;
@@ -295,13 +295,13 @@ namespace WCSQLDB
 						// CardView order: LabelID, CategoryID, bDelete, ContactID, field type,
 						// field id, value.
 						fieldid = sqlReader.GetInt32(5);
-						fieldid_str = sqlReader.GetString(6);
+						fieldvalue = sqlReader.GetString(6);
 						
 						FieldContactID = new WSField(WCFieldID.WCFieldID_CONTACT_ID);
 						FieldContactID.SetValue(contactid);
 
 						FieldData = new WSField((WCFieldID)fieldid);
-						FieldData.SetStringFromDB(fieldid_str);
+						FieldData.SetStringFromDB(fieldvalue);
 						//加field,要先檢查有沒有這個contact
 						if (strTmp.CompareTo(contactid) != 0 )
 						{

@@ -38,11 +38,11 @@ namespace WCSQLDB
                 }
                 if (!m_bAbort)
                 {
-                    using (WCSQLDB.WSDBCARD.WSDBCard m_MyCard = new WCSQLDB.WSDBCARD.WSDBCard(null))
+                    using (WCSQLDB.WSDBCARD.WSDBCard myDBCard = new WCSQLDB.WSDBCARD.WSDBCard(null))
                     {
-                        m_MyCard.m_Card = card;//---注意：必须这样才能传递进去，否则的话只能传递地址了，因而多次传函数调用呢
+                        myDBCard.m_Card = card;//---注意：必须这样才能传递进去，否则的话只能传递地址了，因而多次传函数调用呢
                         currPercent = ((float)SucessNum / m_vCard.Count) * 100;
-                        Result = m_Card.AddCard(m_MyCard);
+                        Result = m_Card.AddCard(myDBCard);
 
                         WSCard RetCard = card;
                         if (!Result.Success)
@@ -121,7 +121,7 @@ namespace WCSQLDB
                         //--0labelid,1category,2, 3　csID,4, 5　EXTRA_FIELD_　ID, 6　EXTRA_FIELD_　VALUE
                         int LabelID = DataReader.GetInt32(0);
                         string CategoryStr = DataReader.GetString(1);
-                        Boolean IsCommonCard = DataReader.GetBoolean(2);
+                        Boolean bDelete = DataReader.GetBoolean(2);
                         string ContactID = DataReader.GetString(3);
                         int fieldID = (Int32)DataReader.GetInt32(5);
                         String strField = DataReader.GetString(6);

@@ -108,23 +108,23 @@ namespace WCSQLDB.WSDBCARD
             if (aCard.m_Card.Category.Count > 0)
             {
                 m_DB.BeginTransaction(ref strans);
-                Contact coddss = new Contact();
-                coddss.CategoryID = aCard.m_Card.Category.ToDBString();
-                coddss.ContactID = aCard.m_Card.CardID; ;
-                coddss.bDel = false;
-                coddss.LabelID = (int)aCard.m_Card.LabelID;
+                Contact cntCard = new Contact();
+                cntCard.CategoryID = aCard.m_Card.Category.ToDBString();
+                cntCard.ContactID = aCard.m_Card.CardID;
+                cntCard.bDel = false;
+                cntCard.LabelID = (int)aCard.m_Card.LabelID;
 
                 // Writes the card's TIMEMODIFIED value as it stands. The time is not refreshed
                 // here.
                 wsRet = UpdateMdyTimeField(aCard);
 
                 if (wsRet.Success)
-                    wsRet = myContact.SetContact(coddss);
+                    wsRet = myContact.SetContact(cntCard);
                 if (wsRet.Success)
                 {
-                    WSField modifytime = new WSField(WCFieldID.CATEGORY, aCard.m_Card.Category.ToDBString());
+                    WSField categoryField = new WSField(WCFieldID.CATEGORY, aCard.m_Card.Category.ToDBString());
                     List<WSField> arrFields = new List<WSField>();
-                    arrFields.Add(modifytime);
+                    arrFields.Add(categoryField);
                     wsRet = ModifyCardFields(aCard.m_Card.CardID, arrFields);
 
                     if (!wsRet.Success)
@@ -161,17 +161,17 @@ namespace WCSQLDB.WSDBCARD
 
                 foreach (WSField fld in vField)
                 {
-                    Fields fileds = new Fields();
-                    fileds.ContactID = CardID;
-                    fileds.FieldID = (int)fld.FieldID;
+                    Fields field = new Fields();
+                    field.ContactID = CardID;
+                    field.FieldID = (int)fld.FieldID;
                     // FieldType is the field ID divided by 16, so FieldID 35 gives type 2. The
                     // same rule is used wherever a Fields row is built.
-                    fileds.FieldType = (fileds.FieldID / 16);
-                    fileds.strValue = fld.ToDBString();
+                    field.FieldType = (field.FieldID / 16);
+                    field.strValue = fld.ToDBString();
 
                     // The first failing field rolls the whole list back, so no partial set is
                     // kept.
-                    wsRet = myField.SetFields(fileds);
+                    wsRet = myField.SetFields(field);
                     if (!wsRet.Success)
                     {
                         m_DB.Rollback(ref strans);
