@@ -357,7 +357,6 @@ namespace WCSQLDB
         //获票分类名称
         public string GetCategoryName(string strCategoryID)
         {
-            WSResult errInfo = new WSResult();
             string strCommand = "Select CategoryName From Category Where CategoryID = '" + EscapeSql(strCategoryID) + "';";
             SQLiteCommand cmd = new SQLiteCommand(strCommand, m_DB.SqlConnect);
             cmd.CommandType = CommandType.Text;
@@ -480,7 +479,7 @@ namespace WCSQLDB
                         myTreeView.Nodes.Add(aNode);
                         // AddNodes returns false for a node without children as well as on error,
                         // so its result cannot signal failure.
-                        bool isSuccess = AddNodes(ref aNode, strID, ref dt);
+                        AddNodes(ref aNode, strID, ref dt);
                     }
                     foundRow = null;
                     errInfo.Success = true;
@@ -522,7 +521,7 @@ namespace WCSQLDB
                         aNode.Text = row[1].ToString();
                         aNode.Name = row[0].ToString();
                         tNode.Nodes.Add(aNode);
-                        bool result = AddNodes(ref aNode, strID, ref dt);
+                        AddNodes(ref aNode, strID, ref dt);
                     }
                     foundRow = null;
                     return true;

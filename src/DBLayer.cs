@@ -750,7 +750,7 @@ namespace WCSQLDB
                                     // Hits are grouped by field type into ContactID lists with no
                                     // duplicates, so a card that matches on several rows is
                                     // counted once per type.
-                                    switch ((int)field.FieldType)
+                                    switch (field.FieldType)
                                     {
                                         case (int)WSFieldType.TypeName://名稱
                                             if (!vszFirstName.Contains(field.ContactID))

@@ -97,8 +97,7 @@ namespace WCSQLDB
 		{
 			WCTreeView DBTreeView = null;
 
-			WSResult rel = new WSResult();
-			rel = GetCategoryTree(LabelID, out DBTreeView);
+			GetCategoryTree(LabelID, out DBTreeView);
 
 			return DBTreeView;
 		}
@@ -403,8 +402,6 @@ namespace WCSQLDB
 
 		public WSResult ModifyCardCategory(WSCard aCard)
 		{
-			WSResult rel = new WSResult();
-
 			WCSQLDB.WSDBCARD.WSDBCard myDBCard = new WCSQLDB.WSDBCARD.WSDBCard(null);
 			myDBCard.m_Card = aCard;
 			
@@ -752,7 +749,7 @@ namespace WCSQLDB
 				SQLiteCommand SQLCommand = new SQLiteCommand(szSqlCommand, m_SqlConnect);
 				try
 				{
-					int k = SQLCommand.ExecuteNonQuery();
+					SQLCommand.ExecuteNonQuery();
 					rel.Success = true;
 					return rel;
 				}
@@ -993,8 +990,6 @@ namespace WCSQLDB
 
 			WSResult rel = new WSResult();
 
-
-			DBLabel aDBLabel = null;
 			if (vDBLabel == null)
 			{
 				rel.Success = false;
@@ -1007,20 +1002,19 @@ namespace WCSQLDB
 			// For each label the root category is added first and the others after it, each with
 			// the label's root as parent. The first category that can't be added, such as one of a
 			// label without a root entry, ends the creation with its error.
-			foreach (DBLabel awDBLabel in vDBLabel)
+			foreach (DBLabel aDBLabel in vDBLabel)
 			{
-				aDBLabel = awDBLabel;
 				// One Category object is reused for every row of the label, and only its id,
 				// parent and name change between AddCategory calls.
 				Category aCategory = new Category(null, null);
-				aCategory.LabelID = (int)awDBLabel.LabelID;
+				aCategory.LabelID = (int)aDBLabel.LabelID;
 				Int32 c = aDBLabel.Count;
 				Int32 i;
 
 				for (i = 0; i < c; i++)
 				{
 					WCSpecCategory WSCate = aDBLabel[i];
-					if (WSCate.GetID() == WCSpecCategory.GetRoot(awDBLabel.LabelID))
+					if (WSCate.GetID() == WCSpecCategory.GetRoot(aDBLabel.LabelID))
 					{
 						aCategory.CategoryID = WSCate.ToString();
 						aCategory.ParentID = WCSpecCategory.ConvertID2String(WCSpecCate.WCSpecCate_ROOT);
@@ -1036,10 +1030,10 @@ namespace WCSQLDB
 				for (i = 0; i < c; i++)
 				{
 					WCSpecCategory WSCate = aDBLabel[i];
-					if (WSCate.GetID() != WCSpecCategory.GetRoot(awDBLabel.LabelID))
+					if (WSCate.GetID() != WCSpecCategory.GetRoot(aDBLabel.LabelID))
 					{
 						aCategory.CategoryID = WSCate.ToString();
-						aCategory.ParentID = WCSpecCategory.ConvertID2String(WCSpecCategory.GetRoot(awDBLabel.LabelID));
+						aCategory.ParentID = WCSpecCategory.ConvertID2String(WCSpecCategory.GetRoot(aDBLabel.LabelID));
 						aCategory.CategoryName = WSCate.Name;
 						rel = m_Category.AddCategory(aCategory);
 						if (!rel.Success)

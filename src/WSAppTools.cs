@@ -109,7 +109,6 @@ namespace WCSQLDB
             {
                 SQLiteCommand commCardList = new SQLiteCommand(Condition, m_SqlConnect);
                 commCardList.CommandType = CommandType.Text;
-                int Num = 0;
                 try
                 {
                     //------得到Reader    
@@ -123,7 +122,7 @@ namespace WCSQLDB
                         string CategoryStr = DataReader.GetString(1);
                         Boolean bDelete = DataReader.GetBoolean(2);
                         string ContactID = DataReader.GetString(3);
-                        int fieldID = (Int32)DataReader.GetInt32(5);
+                        int fieldID = DataReader.GetInt32(5);
                         String strField = DataReader.GetString(6);
 
                         #region 设置联系人信息
@@ -175,7 +174,6 @@ namespace WCSQLDB
                             data[data.Count - 1].SetField(ref FieldValue);
                         }
                         #endregion
-                        Num++;
                         #endregion
                     }
                     DataReader.Close();

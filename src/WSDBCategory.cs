@@ -29,14 +29,14 @@ namespace WCSQLDB
         public override String ToString()
         {
             // Same format as ConvertID2String.
-            string strCate = string.Format("{0:X10}", (UInt64)(int)m_spcate);
+            string strCate = string.Format("{0:X10}", (UInt64)m_spcate);
 
             return strCate;
         }
 
         public static string ConvertID2String(WCSpecCate nCate)
         {
-            string strCate = string.Format("{0:X10}", (UInt64)(int)nCate);
+            string strCate = string.Format("{0:X10}", (UInt64)nCate);
 
             return strCate;
         }
