@@ -276,10 +276,10 @@ namespace WCSQLDB
 					string categoryid;
 
 					int fieldid;
-					string fieldvalue;
+					string strField;
 
 					WSField FieldContactID;
-					WSField FieldData;
+					WSField FieldValue;
 
 					// Each row of CardView holds one field of one contact. Rows are merged into
 					// one WSCard per ContactID, so all rows of a contact must come one after
@@ -294,13 +294,13 @@ namespace WCSQLDB
 						// CardView order: LabelID, CategoryID, bDelete, ContactID, field type,
 						// field id, value.
 						fieldid = sqlReader.GetInt32(5);
-						fieldvalue = sqlReader.GetString(6);
+						strField = sqlReader.GetString(6);
 						
 						FieldContactID = new WSField(WCFieldID.WCFieldID_CONTACT_ID);
 						FieldContactID.SetValue(contactid);
 
-						FieldData = new WSField((WCFieldID)fieldid);
-						FieldData.SetStringFromDB(fieldvalue);
+						FieldValue = new WSField((WCFieldID)fieldid);
+						FieldValue.SetStringFromDB(strField);
 						//加field,要先檢查有沒有這個contact
 						if (strTmp.CompareTo(contactid) != 0 )
 						{
@@ -313,13 +313,13 @@ namespace WCSQLDB
 								string name = m_Category.GetCategoryName(temp_Card.Category[i].ID);
 								temp_Card.Category[i].Name = name;
 							}
-							temp_Card.SetField(ref FieldData);
+							temp_Card.SetField(ref FieldValue);
 
 							vCard.Add(temp_Card);
 							strTmp = contactid;
 						}
 						else
-							vCard[vCard.Count - 1].SetField(ref FieldData);
+							vCard[vCard.Count - 1].SetField(ref FieldValue);
 					}
 					sqlReader.Close();
 
