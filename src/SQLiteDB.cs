@@ -378,7 +378,7 @@ namespace WCSQLDB
 		/// <summary>
 		/// Runs the query on its own QueryThread through a connection of its own, since one
 		/// connection must not be used from two threads at once, and results come back through
-		/// Retcallback. Success is set once the thread is started.
+		/// Retcallback. The result is that of opening the query's connection.
 		/// </summary>
 		public WSResult GetCard(QueryCondiction aQuery, Guid QueryID, DBLayer.ReturnGetCard Retcallback)
 		{
@@ -394,7 +394,6 @@ namespace WCSQLDB
 				QT.SetQuery(queryDB.SqlConnect, aQuery, queryDB.category, QueryID, Retcallback);
 				m_QueryPool.Add(QT);
 				QT.start();
-				rel.Success = true;
 			}
 
 			return rel;
